@@ -1,0 +1,10 @@
+namespace Bloomberg.FunctionBuilder.ParamsService
+{
+  public enum ParameterDataTypeEnum
+  {
+    String,
+    Date,
+    Bool,
+    Int
+  }
+}

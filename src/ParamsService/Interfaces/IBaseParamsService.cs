@@ -1,0 +1,15 @@
+namespace Bloomberg.FunctionBuilder.ParamsService
+{
+    using System;
+    using System.Threading.Tasks;
+    using Bloomberglp.Blpapi;
+
+    public delegate void ResponseMessageHandler(Message msg);
+    public interface IBaseParamsService
+    {
+        string ServiceUri { set; }
+
+        Task PromiseFunctionParameters(string request, string opereation, Action<Request> requestInitializer, ResponseMessageHandler navigate);
+
+    }
+}
