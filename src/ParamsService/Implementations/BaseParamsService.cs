@@ -6,7 +6,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
     using System.Threading.Tasks;
     using Bloomberg.ApiService;
     using Bloomberglp.Blpapi;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     public class BaseParamsService : IBaseParamsService
     {

@@ -5,7 +5,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
     using System.Linq;
     using System.Threading.Tasks;
     using Bloomberglp.Blpapi;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     public class DlibFunctionParamsService : IFunctionParamsService
     {

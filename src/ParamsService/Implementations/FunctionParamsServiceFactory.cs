@@ -1,9 +1,19 @@
 namespace Bloomberg.FunctionBuilder.ParamsService
 {
     using System;
-    using Microsoft.Practices.Unity;
+    using Bloomberg.ApiService;
+    using Unity;
     public class FunctionParamsServiceFactory
     {
+        public static void RegisterServices(IUnityContainer container)
+        {
+            container.RegisterType<IFunctionParamsService, FxFunctionParamsService>("FxapSchemaRequest");
+            container.RegisterType<IFunctionParamsService, FxFunctionParamsService>("FxFunctionParamsService");
+            container.RegisterType<IFunctionParamsService, DlibFunctionParamsService>("DlibFunctionParamsService");
+            container.RegisterType<IBaseParamsService, BaseParamsService>();
+            container.RegisterType<IApiService, BpipeApiService>();
+        }
+
         public static IFunctionParamsService Create(string functionId, IUnityContainer container)
         {
             if (functionId.ToUpper().StartsWith("BFXIMPLIED"))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Bloomberglp.Blpapi;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Bloomberg.FunctionBuilder.ParamsService
 {
