@@ -1,7 +1,9 @@
 namespace Bloomberg.FunctionBuilder.ParamsService.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.Linq;
+    using System.Threading.Tasks;
     using BlpServer;
     using Unity;
     using Xunit;
@@ -22,7 +24,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService.Tests
         private FunctionParameter[] Fetch(string functionId, string dealTypeOrObjectId = "") =>
             FunctionParamsServiceFactory.Create(functionId, _container).PromiseGetFunctionParameters(functionId, dealTypeOrObjectId).Result.ToArray();
 
-        private static string Names(FunctionParameter[] parameters) => string.Join(" ", parameters.Select(p => p.Name));
+        private static string Names(IEnumerable<FunctionParameter> parameters) => string.Join(" ", parameters.Select(p => p.Name));
 
         [Fact]
         public void CreatePicksTheServiceByFunctionId()
@@ -51,6 +53,30 @@ namespace Bloomberg.FunctionBuilder.ParamsService.Tests
         public void DlibParametersAreFilteredByFunctionAndSource(string functionId, string dealTypeOrObjectId, string expected)
         {
             Assert.Equal(expected, Names(Fetch(functionId, dealTypeOrObjectId)));
+        }
+
+        [Fact]
+        public async Task EachCallOnOneServiceReturnsOnlyItsOwnParameters()
+        {
+            var fx = FunctionParamsServiceFactory.Create("BFXFWD", _container);
+            Assert.Equal("Expiry", Names(await fx.PromiseGetFunctionParameters("BFXIMPLIEDVOL", string.Empty)));
+            Assert.Equal("SettleDate Pair Tenors Deliverable", Names(await fx.PromiseGetFunctionParameters("BFXFWD", string.Empty)));
+            Assert.Equal("SettleDate Pair Tenors Deliverable", Names(await fx.PromiseGetFunctionParameters("BFXFWD", string.Empty)));
+
+            var dlib = FunctionParamsServiceFactory.Create("BSTRUCTURE.STK", _container);
+            Assert.Equal("TradeDate Leg[1].Notional Leg[2].PayReceive", Names(await dlib.PromiseGetFunctionParameters("BSTRUCTURE.STK", "IR.SWAP")));
+            Assert.Equal("TradeDate Leg[1].Notional Leg[2].PayReceive", Names(await dlib.PromiseGetFunctionParameters("BSTRUCTURE.STK", "IR.SWAP")));
+        }
+
+        [Theory]
+        [InlineData("BFXUNKNOWN", "")]
+        [InlineData("BDLIB", "FX.FWD")]
+        public async Task FailureToReachTheServerReachesTheCaller(string functionId, string dealTypeOrObjectId)
+        {
+            _server.Stop();
+            var service = FunctionParamsServiceFactory.Create(functionId, _container);
+            var failure = await Assert.ThrowsAsync<ApiServiceException>(() => service.PromiseGetFunctionParameters(functionId, dealTypeOrObjectId));
+            Assert.Equal(ApiServiceExceptionReasonEnum.StartSessionFailed, failure.ApiServiceExceptionReason);
         }
 
         [Fact]

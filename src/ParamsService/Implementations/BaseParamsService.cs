@@ -59,6 +59,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
             {
                 if (!operation.Equals(_operationCache, StringComparison.InvariantCultureIgnoreCase))
                 {
+                    _msgs = new List<Message>();
                     var task = ApiService.GetResponseMessages(request, requestInitializer);
                     ChainPromise(task, responseHandler);
                 }

@@ -39,6 +39,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
             (string functionId, string dealTypeOrObjectId)
         {
             Predicate<Element> filter = null;
+            var functionParameters = new List<FunctionParameter>();
             string sourceFunction = ExtractSourceFunctionFromObjectId(dealTypeOrObjectId);
             _filterByFunction.TryGetValue((functionId + sourceFunction).ToUpper(), out filter);
 
@@ -47,7 +48,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
                 Element dealStructure = msg.AsElement.GetElement("dealStructure");
                 Element parameters = dealStructure.GetElement("param");
 
-                Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(_functionParameters, parameters, filter);
+                Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(functionParameters, parameters, filter);
 
                 Element legs = dealStructure.GetElement("leg");
                 for (int i = 0; i < legs.NumValues; i++)
@@ -55,14 +56,15 @@ namespace Bloomberg.FunctionBuilder.ParamsService
                     Element legField = legs.GetValueAsElement(i);
                     Element legParams = legField.GetElement("param");
                     string legPrefix = string.Format("Leg[{0}].", i + 1);
-                    Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(_functionParameters, legParams, filter, legPrefix);
+                    Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(functionParameters, legParams, filter, legPrefix);
                 }
             };
 
             return _paramsService.PromiseFunctionParameters("schemaRequest", dealTypeOrObjectId, req => req.GetElement("tail").SetValue(ExtractDealTypeFromObjectId(dealTypeOrObjectId)), action)
                 .ContinueWith(t =>
                 {
-                    return _functionParameters.AsEnumerable();
+                    t.GetAwaiter().GetResult();
+                    return functionParameters.AsEnumerable();
                 });
         }
 

@@ -30,17 +30,19 @@ namespace Bloomberg.FunctionBuilder.ParamsService
             (string functionId, string preceedingParameterValue = null)
         {
             Predicate<Element> filter = null;
+            var functionParameters = new List<FunctionParameter>();
 
             ResponseMessageHandler action = msg =>
             {
                 Element overrideSchema = msg.AsElement.GetElement("overrideSchema");
-                Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(_functionParameters, overrideSchema, filter);
+                Bloomberg.FunctionBuilder.ParamsService.BaseParamsService.CollectParameters(functionParameters, overrideSchema, filter);
             };
 
             return _paramsService.PromiseFunctionParameters("schemaRequest", functionId, req => req.GetElement("functionName").SetValue(functionId), action)
                 .ContinueWith(t =>
                 {
-                    return _functionParameters.AsEnumerable();
+                    t.GetAwaiter().GetResult();
+                    return functionParameters.AsEnumerable();
                 });
         }
 
