@@ -9,7 +9,7 @@ namespace Bloomberg.FunctionBuilder.ParamsService
     {
         string ServiceUri { set; }
 
-        Task PromiseFunctionParameters(string request, string opereation, Action<Request> requestInitializer, ResponseMessageHandler navigate);
+        Task PromiseFunctionParameters(string request, string operation, Action<Request> requestInitializer, ResponseMessageHandler responseHandler);
 
     }
 }
