@@ -10,7 +10,6 @@ namespace Bloomberg.FunctionBuilder.ParamsService
     public class DlibFunctionParamsService : IFunctionParamsService
     {
         private IBaseParamsService _paramsService = null;
-        private List<FunctionParameter> _functionParameters = new List<FunctionParameter>();
         private Dictionary<string, Predicate<Element>> _filterByFunction = new Dictionary<string, Predicate<Element>>
         {
             { "BSTRUCTURE.STK", elm => { return elm.GetElementAsString("category") == "Contract" && elm.GetElementAsString("mode").Contains("INPUT"); } },

@@ -10,7 +10,6 @@ namespace Bloomberg.FunctionBuilder.ParamsService
     public class FxFunctionParamsService : IFunctionParamsService
     {
         private IBaseParamsService _paramsService;
-        private List<FunctionParameter> _functionParameters = new List<FunctionParameter>();
 
         public FxFunctionParamsService()
         {
